@@ -1,0 +1,308 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+namespace IdCard
+{
+    /// <summary>
+    /// Wraps the reader's native API and returns single-character status codes rather than raw
+    /// driver results. The driver entry points are bound by name, so renaming an EntryPoint breaks
+    /// the call at run time rather than at build time.
+    /// </summary>
+    internal class CardReaderService
+    {
+        [MethodImpl(MethodImplOptions.NoInlining), DllImport("HxgcDeviceApi_J10.dll", EntryPoint="SDT_ReadNewAppMsg", CallingConvention=CallingConvention.StdCall)]
+        private static extern int SDT_ReadNewAppMsg(int A_1, [In, Out] byte[] A_2, ref uint A_3, int A_4);
+
+        [MethodImpl(MethodImplOptions.NoInlining), DllImport("HxgcDeviceApi_J10.dll", EntryPoint="SDT_ReadBaseFPMsg", CallingConvention=CallingConvention.StdCall)]
+        private static extern int SDT_ReadBaseFPMsg(int A_1, [In, Out] byte[] A_2, ref uint A_3, [In, Out] byte[] A_4, ref uint A_5, [In, Out] byte[] A_6, ref uint A_7, int A_8);
+
+        [MethodImpl(MethodImplOptions.NoInlining), DllImport("HxgcDeviceApi_J10.dll", EntryPoint="SDT_ReadBaseMsg", CallingConvention=CallingConvention.StdCall)]
+        private static extern int SDT_ReadBaseMsg(int A_1, [In, Out] byte[] A_2, ref uint A_3, [In, Out] byte[] A_4, ref uint A_5, int A_6);
+
+        [MethodImpl(MethodImplOptions.NoInlining), DllImport("DLL_File.dll", EntryPoint="unpack", CallingConvention=CallingConvention.StdCall)]
+        private static extern int Unpack([In, Out] byte[] A_1, [In, Out] byte[] A_2, int A_3);
+
+        [MethodImpl(MethodImplOptions.NoInlining), DllImport("HxgcDeviceApi_J10.dll", EntryPoint="SDT_GetSAMIDToStr", CallingConvention=CallingConvention.StdCall)]
+        private static extern int SDT_GetSAMIDToStr(int A_1, System.Text.StringBuilder A_2, int A_3);
+
+        [MethodImpl(MethodImplOptions.NoInlining), DllImport("HxgcDeviceApi_J10.dll", EntryPoint="SDT_StartFindIDCard", CallingConvention=CallingConvention.StdCall)]
+        private static extern int SDT_StartFindIDCard(int A_1, [In, Out] byte[] A_2, int A_3);
+
+        [MethodImpl(MethodImplOptions.NoInlining), DllImport("HxgcDeviceApi_J10.dll", EntryPoint="SDT_SelectIDCard", CallingConvention=CallingConvention.StdCall)]
+        private static extern int SDT_SelectIDCard(int A_1, [In, Out] byte[] A_2, int A_3);
+
+        [MethodImpl(MethodImplOptions.NoInlining), DllImport("HxgcDeviceApi_J10.dll", EntryPoint="CarderOpen", CallingConvention=CallingConvention.StdCall)]
+        private static extern int CarderOpen(int A_1, int A_2);
+
+        [MethodImpl(MethodImplOptions.NoInlining), DllImport("HxgcDeviceApi_J10.dll", EntryPoint="CarderClose", CallingConvention=CallingConvention.StdCall)]
+        private static extern int CarderClose();
+
+        [MethodImpl(MethodImplOptions.NoInlining), DllImport("HxgcDeviceApi_J10.dll", EntryPoint="CardActive", CallingConvention=CallingConvention.StdCall)]
+        private static extern int CardActive(byte A_1, [In, Out] byte[] A_2, ref int A_3);
+
+        [MethodImpl(MethodImplOptions.NoInlining), DllImport("HxgcDeviceApi_J10.dll", EntryPoint="CardAPDU", CallingConvention=CallingConvention.StdCall)]
+        private static extern int CardAPDU(byte A_1, [In, Out] byte[] A_2, int A_3, [In, Out] byte[] A_4, ref int A_5, double A_6);
+
+        [MethodImpl(MethodImplOptions.NoInlining), DllImport("HxgcDeviceApi_J10.dll", EntryPoint="PiccMemActive", CallingConvention=CallingConvention.StdCall)]
+        private static extern int PiccMemActive(ushort A_1, [In, Out] byte[] A_2, [In, Out] byte[] A_3);
+
+        [MethodImpl(MethodImplOptions.NoInlining), DllImport("HxgcDeviceApi_J10.dll", EntryPoint="PiccMemAuthSector", CallingConvention=CallingConvention.StdCall)]
+        private static extern int PiccMemAuthSector(byte A_1, byte A_2, [In, Out] byte[] A_3);
+
+        [MethodImpl(MethodImplOptions.NoInlining), DllImport("HxgcDeviceApi_J10.dll", EntryPoint="PiccMemReadBlock", CallingConvention=CallingConvention.StdCall)]
+        private static extern int PiccMemReadBlock(byte A_1, [In, Out] byte[] A_2);
+
+        [MethodImpl(MethodImplOptions.NoInlining), DllImport("HxgcDeviceApi_J10.dll", EntryPoint="PiccMemWriteBlock", CallingConvention=CallingConvention.StdCall)]
+        private static extern int PiccMemWriteBlock(byte A_1, [In, Out] byte[] A_2);
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string DetectRearCard()
+        {
+            string status;
+            // The log entry is written before the open is tried, so it is recorded even when
+            // opening fails.
+            WriteLog(true, "HXRearCard");
+            int port = 0;
+            int result = 0;
+            // 0x1c200 is 115200 baud, and port 0x3e9 is 1001. The same port value is used again in
+            // ReadIdCardInfo, so both must be changed together.
+            int baudRate = 0x1c200;
+            port = 0x3e9;
+            result = CarderOpen(port, baudRate);
+            // Only a zero driver result counts as success, giving "1". Any other value, including
+            // a positive one, gives "2", so the exact driver code is not passed on to callers.
+            status = (0 == result) ? "1" : "2";
+            return status;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string CheckRearCardActive()
+        {
+            string status;
+            int result = 0;
+            // Despite its name, this method only closes the reader. It maps a zero result to "1"
+            // and anything else to "2", the same way DetectRearCard does.
+            result = CarderClose();
+            status = (0 == result) ? "1" : "2";
+            return status;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string ReadIdCardInfo()
+        {
+            string status;
+            int port = 0;
+            int result = 0;
+            int ifOpen = 1;
+            // 0x41 is a capacity of 65 characters for the security-module ID string that the
+            // driver fills.
+            System.Text.StringBuilder samId = new System.Text.StringBuilder(0x41);
+            port = 0x3e9;
+            result = SDT_GetSAMIDToStr(port, samId, ifOpen);
+            // For this call the driver reports success as 144, not zero. Any other result stops
+            // the method with "3" before a card search is attempted.
+            if (144 != result)
+            {
+                status = "3";
+                return status;
+            }
+            byte[] manageInfo = new byte[8];
+            // manageInfo is an 8-byte buffer that the driver fills. Its contents are not read
+            // afterwards; only the return code decides the status.
+            result = SDT_StartFindIDCard(port, manageInfo, ifOpen);
+            // A result of 159 means a card was found and gives "8". Every other result, including
+            // zero, gives "7".
+            status = (159 == result) ? "8" : "7";
+            return status;
+        }
+        /// <summary>
+        /// Always returns true. Callers testing this get no real state.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool IsEnabled()
+        {
+            return true;
+        }
+        /// <summary>
+        /// Always returns false.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool IsDisabled()
+        {
+            return false;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void WriteLog(bool A_0, object A_1)
+        {
+            IdCardApp.IdCardReader.WriteLicenseFile(A_0, A_1);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static object GetStartupPath()
+        {
+            return System.Windows.Forms.Application.StartupPath;
+        }
+        /// <summary>
+        /// A null argument is treated as an empty string by +, so the result is never null. A
+        /// non-string argument throws InvalidCastException at the cast.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static object ConcatStrings(object A_0, object A_1)
+        {
+            return (((string) A_0) + ((string) A_1));
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static object GetSettingValue()
+        {
+            return IdCardApp.IdCardReader.ReadLicenseFile();
+        }
+        /// <summary>
+        /// A null argument throws NullReferenceException.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static object TrimString(object A_0)
+        {
+            return ((string) A_0).Trim();
+        }
+        /// <summary>
+        /// This uses string ==, so it compares by value. Two nulls compare equal, and null against
+        /// "" compares unequal.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool IsStringEqual(object A_0, object A_1)
+        {
+            return (((string) A_0) == ((string) A_1));
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static object GetConfigText()
+        {
+            return IdCardApp.IdCardReader.ReadLicenceFile();
+        }
+        /// <summary>
+        /// A null or empty separator array splits on whitespace, following String.Split.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static object SplitString(object A_0, object A_1)
+        {
+            return ((string) A_0).Split((char[]) A_1);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool IsStringNotEqual(object A_0, object A_1)
+        {
+            return (((string) A_0) != ((string) A_1));
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void TraceMessage(object A_0)
+        {
+            IdCardApp.IdCardReader.SaveLicense(A_0);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static object LoadFileText(object A_0)
+        {
+            return IdCardApp.IdCardReader.PostSmNoRequest(A_0);
+        }
+        /// <summary>
+        /// Unlike IsStringEqual, this throws NullReferenceException when A_0 is null, because
+        /// Equals is called on it.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool IsStringMatch(object A_0, object A_1)
+        {
+            return ((string) A_0).Equals((string) A_1);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static object ConcatThreeStrings(object A_0, object A_1, object A_2)
+        {
+            return (((string) A_0) + ((string) A_1)) + ((string) A_2);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static int ReadFingerprintMsg(object A_0, object A_1, int A_2)
+        {
+            return HexFileIO.HexFileCodec.ParseHex(A_0, A_1, (int) A_2);
+        }
+        /// <summary>
+        /// Array.Initialize only runs value-type constructors. For arrays of primitives such as
+        /// byte[] it leaves the contents unchanged, so it does not clear them.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void ResetArray(object A_0)
+        {
+            ((System.Array) A_0).Initialize();
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static object GetSubArray(object A_0, int A_1, int A_2)
+        {
+            return HexFileIO.HexFileCodec.ToHexString(A_0, A_1, (int) A_2);
+        }
+        /// <summary>
+        /// The arguments follow Array.Copy's order: source, source index, destination, destination
+        /// index, length. A range that falls outside either array throws ArgumentException.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void CopyArray(object A_0, int A_1, object A_2, int A_3, int A_4)
+        {
+            System.Array.Copy((System.Array) A_0, A_1, (System.Array) A_2, A_3, A_4);
+        }
+        /// <summary>
+        /// A_1 must be a handle to a field holding static initialisation data whose size matches
+        /// the array. Otherwise RuntimeHelpers throws.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void InitializeArray(object A_0, System.RuntimeFieldHandle A_1)
+        {
+            System.Runtime.CompilerServices.RuntimeHelpers.InitializeArray((System.Array) A_0, A_1);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static int SelectCard(object A_0, int A_1, object A_2, int A_3, int A_4, int A_5)
+        {
+            return HexFileIO.HexFileCodec.EncodeBase64Blocks(A_0, (int) A_1, A_2, (int) A_3, (int) A_4, (int) A_5);
+        }
+        /// <summary>
+        /// Encoding.Unicode is UTF-16 little-endian, so bytes decoded through it are read as
+        /// two-byte units.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static object GetUnicodeEncoding()
+        {
+            return System.Text.Encoding.Unicode;
+        }
+        /// <summary>
+        /// A_0 must be an Encoding and A_1 a byte[]. An odd byte count under UTF-16 leaves a
+        /// trailing replacement character.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static object DecodeBytes(object A_0, object A_1)
+        {
+            return ((System.Text.Encoding) A_0).GetString((byte[]) A_1);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool CheckValue(object A_0, object A_1)
+        {
+            return IdCardApp.IdCardReader.HasLicenseFile(A_0, A_1);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool StartFindCard(object A_0, object A_1, object A_2, int A_3)
+        {
+            return HexFileIO.HexFileCodec.WriteFile(A_0, A_1, A_2, (int) A_3);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static object ConcatFourStrings(object A_0, object A_1, object A_2, object A_3)
+        {
+            return ((((string) A_0) + ((string) A_1)) + ((string) A_2)) + ((string) A_3);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static object SelectCardId(object A_0)
+        {
+            return DemographicCodes.PersonDemographics.GetGender(A_0);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static object FindIdCard(object A_0)
+        {
+            return DemographicCodes.PersonDemographics.GetEthnicity(A_0);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static object GetDeviceValue(object A_0, object A_1)
+        {
+            return IdCardApp.IdCardReader.LoadImageAsBase64(A_0, A_1);
+        }
+    }
+}
