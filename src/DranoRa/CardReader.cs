@@ -76,7 +76,7 @@ namespace DranoRa
         public string SDT_ClearZP()
         {
             string zpFormat = "bmp";
-            return IdCardApp.IdCardReader.FindFirstFile(zpFormat);
+            return IdCard.IdCardApp.IdCardReader.FindFirstFile(zpFormat);
         }
     }
 

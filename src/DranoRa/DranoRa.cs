@@ -81,10 +81,6 @@ namespace DranoRa
             }
             catch { } 
 
-            // Runs inside OnStop, so it asks the service controller to stop a service that is
-            // already stopping.
-            this.Stop();
-
         }
 
 

@@ -115,6 +115,73 @@ namespace IdCard
             status = (159 == result) ? "8" : "7";
             return status;
         }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string ReadCard(string zpFormat)
+        {
+            int port = 0x3e9;
+            int ifOpen = 1;
+            System.Text.StringBuilder samId = new System.Text.StringBuilder(0x41);
+            if (144 != SDT_GetSAMIDToStr(port, samId, ifOpen))
+            {
+                return "3";
+            }
+            object samNo = samId.ToString();
+            // The saved licence must name this reader; else the licence server is asked for one,
+            // and a licence it gives is saved. Without one the card is not read, giving "4".
+            object licence = GetSettingValue();
+            if (!CheckValue(licence, samNo))
+            {
+                licence = LoadFileText(samNo);
+                if (!CheckValue(licence, samNo))
+                {
+                    return "4";
+                }
+                TraceMessage(licence);
+            }
+            return ReadLicensedCard(zpFormat);
+        }
+
+        /// <summary>
+        /// Reads the card once the licence is checked: "7" no card, "5" not read, "6" no photo, else
+        /// name|gender|nation|birth|address|idNumber|authority|validFrom|validTo|photoBase64.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string ReadLicensedCard(string zpFormat)
+        {
+            int port = 0x3e9;
+            int ifOpen = 1;
+            byte[] manageInfo = new byte[8];
+            if (159 != SDT_StartFindIDCard(port, manageInfo, ifOpen) || 144 != SDT_SelectIDCard(port, manageInfo, ifOpen))
+            {
+                return "7";
+            }
+            byte[] text = new byte[256];
+            uint textLength = 0;
+            byte[] photo = new byte[1024];
+            uint photoLength = 0;
+            if (144 != SDT_ReadBaseMsg(port, text, ref textLength, photo, ref photoLength, ifOpen))
+            {
+                return "5";
+            }
+            // The text is UTF-16, fixed width in characters; 18 reserved characters follow the fields.
+            string message = (string) DecodeBytes(GetUnicodeEncoding(), text);
+            int[] widths = { 15, 1, 2, 8, 35, 18, 15, 8, 8 };
+            string[] fields = new string[widths.Length];
+            for (int i = 0, at = 0; i < widths.Length; at += widths[i], i++)
+            {
+                fields[i] = (string) TrimString(message.Substring(at, widths[i]));
+            }
+            fields[1] = (string) SelectCardId(fields[1]);
+            fields[2] = (string) FindIdCard(fields[2]);
+            byte[] bmp = new byte[38862];
+            string folder = IdCardApp.IdCardReader.ProgramFolder();
+            if (1 != Unpack(photo, bmp, 0) || !StartFindCard(System.IO.Path.Combine(folder, "zp." + zpFormat), bmp, zpFormat, bmp.Length))
+            {
+                return "6";
+            }
+            return string.Join("|", fields) + "|" + GetDeviceValue(folder, zpFormat);
+        }
         /// <summary>
         /// Always returns true. Callers testing this get no real state.
         /// </summary>
@@ -175,7 +242,7 @@ namespace IdCard
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object GetConfigText()
         {
-            return IdCardApp.IdCardReader.ReadLicenceFile();
+            return IdCardApp.IdCardReader.ReadLicenseFile();
         }
         /// <summary>
         /// A null or empty separator array splits on whitespace, following String.Split.

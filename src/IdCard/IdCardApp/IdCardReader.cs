@@ -1,0 +1,107 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Net;
+using System.Reflection;
+
+namespace IdCard.IdCardApp
+{
+    /// <summary>
+    /// The files of the program (log, licence, photos), kept beside DranoRa.exe, and the licence
+    /// server.
+    /// </summary>
+    internal static class IdCardReader
+    {
+        /// <summary>
+        /// The folder of DranoRa.exe; under mono-service Application.StartupPath is mono-service's own.
+        /// </summary>
+        internal static string ProgramFolder()
+        {
+            return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+        }
+
+        /// <summary>
+        /// 删除指定格式的照片：1 已删除，2 无此文件
+        /// </summary>
+        public static string FindFirstFile(string zpFormat)
+        {
+            string path = Path.Combine(ProgramFolder(), "zp." + zpFormat);
+            if (!File.Exists(path))
+            {
+                return "2";
+            }
+            File.Delete(path);
+            return "1";
+        }
+
+        /// <summary>
+        /// 写日志：A_0 为真时把时间和 A_1 追加到 DranoRa.log
+        /// </summary>
+        internal static void WriteLicenseFile(bool A_0, object A_1)
+        {
+            if (A_0)
+            {
+                File.AppendAllText(Path.Combine(ProgramFolder(), "DranoRa.log"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + A_1 + Environment.NewLine);
+            }
+        }
+
+        /// <summary>
+        /// 本机保存的授权，没有或无法解密时为空
+        /// </summary>
+        internal static object ReadLicenseFile()
+        {
+            string path = Path.Combine(ProgramFolder(), "license.dat");
+            try
+            {
+                return File.Exists(path) ? CryptoUtilities.CryptoHelper.RsaDecryptString(File.ReadAllText(path)) : "";
+            }
+            catch (Exception)
+            {
+                return "";
+            }
+        }
+
+        /// <summary>
+        /// 保存授权
+        /// </summary>
+        internal static void SaveLicense(object A_0)
+        {
+            File.WriteAllText(Path.Combine(ProgramFolder(), "license.dat"), CryptoUtilities.CryptoHelper.RsaEncryptString(A_0));
+        }
+
+        /// <summary>
+        /// 向授权服务器提交 SAM 号，返回授权；被拒绝或连不上时为空
+        /// </summary>
+        internal static object PostSmNoRequest(object samNo)
+        {
+            try
+            {
+                using (WebClient client = new WebClient())
+                {
+                    return client.UploadString(ConfigurationManager.AppSettings["LicenseServer"], (string) samNo);
+                }
+            }
+            catch (Exception)
+            {
+                return "";
+            }
+        }
+
+        /// <summary>
+        /// 授权是否属于这台机具：去掉空白后与 SAM 号相同
+        /// </summary>
+        internal static bool HasLicenseFile(object licence, object samNo)
+        {
+            string text = ((string) licence ?? "").Trim();
+            return text.Length > 0 && text == (string) samNo;
+        }
+
+        /// <summary>
+        /// 目录 A_0 中 A_1 格式照片的 base64 文本
+        /// </summary>
+        internal static object LoadImageAsBase64(object A_0, object A_1)
+        {
+            return Convert.ToBase64String(File.ReadAllBytes(Path.Combine((string) A_0, "zp." + (string) A_1)));
+        }
+    }
+}
