@@ -62,15 +62,10 @@ namespace DranoRa.Tests
             }
         }
 
-        private static string Pad(string field, int width)
-        {
-            return field.PadRight(width);
-        }
-
         private void PutCard()
         {
-            string text = Pad("张三", 15) + "1" + "01" + "19900101" + Pad("北京市东城区东长安街1号", 35) + "11010119900101001X"
-                + Pad("北京市公安局东城分局", 15) + "20200101" + "20300101" + Pad("", 18);
+            string text = "张三".PadRight(15) + "1" + "01" + "19900101" + "北京市东城区东长安街1号".PadRight(35) + "11010119900101001X"
+                + "北京市公安局东城分局".PadRight(15) + "20200101" + "20300101" + "".PadRight(18);
             byte[] card = new byte[1280];
             Encoding.Unicode.GetBytes(text, 0, text.Length, card, 0);
             for (int i = 256; i < card.Length; i++)
