@@ -263,7 +263,7 @@ namespace CryptoUtilities
 			RSAPKCS1SignatureFormatter rsaFormatter=new RSAPKCS1SignatureFormatter(RSA);
 			rsaFormatter.SetHashAlgorithm("MD5");
 	
-			SignatureData = rsaFormatter.CreateSignature(text);
+			SignatureData = rsaFormatter.CreateSignature(MD5.Create().ComputeHash(text));
 
 			return true;
 		}
@@ -282,7 +282,7 @@ namespace CryptoUtilities
 			RSAPKCS1SignatureFormatter rsaFormatter=new RSAPKCS1SignatureFormatter(RSA);
 			rsaFormatter.SetHashAlgorithm("MD5");
 
-			SignatureData =System.Convert.ToBase64String(rsaFormatter.CreateSignature(text));
+			SignatureData =System.Convert.ToBase64String(rsaFormatter.CreateSignature(MD5.Create().ComputeHash(text)));
 
 			return true;
 		}
@@ -302,7 +302,7 @@ namespace CryptoUtilities
 			RSAPKCS1SignatureFormatter rsaFormatter=new RSAPKCS1SignatureFormatter(RSA);
 			rsaFormatter.SetHashAlgorithm("MD5");
 
-			SignatureData = rsaFormatter.CreateSignature(data);
+			SignatureData = rsaFormatter.CreateSignature(MD5.Create().ComputeHash(data));
 
 			return true;
 		}
@@ -322,7 +322,7 @@ namespace CryptoUtilities
 			RSAPKCS1SignatureFormatter rsaFormatter=new RSAPKCS1SignatureFormatter(RSA);
 			rsaFormatter.SetHashAlgorithm("MD5");
 			
-			SignatureData =System.Convert.ToBase64String(rsaFormatter.CreateSignature(data));
+			SignatureData =System.Convert.ToBase64String(rsaFormatter.CreateSignature(MD5.Create().ComputeHash(data)));
 
 			return true;
 		}
@@ -438,7 +438,7 @@ namespace CryptoUtilities
 				rsa.FromXmlString(xmlPublicKey);
 				System.Security.Cryptography.RSAPKCS1SignatureDeformatter rsaFormatter = new System.Security.Cryptography.RSAPKCS1SignatureDeformatter(rsa);
 				rsaFormatter.SetHashAlgorithm("MD5");
-				if(rsaFormatter.VerifySignature(data, signData)==true)
+				if(rsaFormatter.VerifySignature(MD5.Create().ComputeHash(data), signData)==true)
 					return true;
 				else 
 					return false;
@@ -465,7 +465,7 @@ namespace CryptoUtilities
 			RSAPKCS1SignatureDeformatter RSAFormatter = new RSAPKCS1SignatureDeformatter(RSA);
 			RSAFormatter.SetHashAlgorithm("MD5");
 
-			r = RSAFormatter.VerifySignature(data, strSigndBytes);
+			r = RSAFormatter.VerifySignature(MD5.Create().ComputeHash(data), strSigndBytes);
 			return r;
 		}
 
@@ -487,7 +487,7 @@ namespace CryptoUtilities
 			RSAPKCS1SignatureDeformatter RSAFormatter = new RSAPKCS1SignatureDeformatter(RSA);
 			RSAFormatter.SetHashAlgorithm("MD5");
 
-			r = RSAFormatter.VerifySignature(strText, dataSigned);
+			r = RSAFormatter.VerifySignature(MD5.Create().ComputeHash(strText), dataSigned);
 			return r;
 		}
 
@@ -508,7 +508,7 @@ namespace CryptoUtilities
 			RSAFormatter.SetHashAlgorithm("MD5");
 			byte[] dataSigned = System.Convert.FromBase64String(strSigndBytesText);
 
-			r = RSAFormatter.VerifySignature(data, dataSigned);
+			r = RSAFormatter.VerifySignature(MD5.Create().ComputeHash(data), dataSigned);
 			return r;
 		}
 
