@@ -13,7 +13,7 @@ namespace DranoRa
         {
             // Opening the device is delegated entirely to the card reader service, and its result
             // string is passed back to the caller unchanged.
-            return IdCard.CardReaderService.DetectRearCard();
+            return IdCard.CardReaderService.OpenReader();
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace DranoRa
         /// 接口检查
         /// </summary>
         public string SDT_Check(){
-            return IdCard.CardReaderService.ReadIdCardInfo();
+            return IdCard.CardReaderService.CheckCard();
         }
 
 
@@ -55,7 +55,7 @@ namespace DranoRa
         /// </summary>
         public string SDT_CloseReader()
         {
-            return IdCard.CardReaderService.CheckRearCardActive();
+            return IdCard.CardReaderService.CloseReader();
         }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace DranoRa
         {
             // Clearing is delegated with the caller's format, and the result string is returned as
             // is.
-            return IdCard.IdCardApp.IdCardReader.FindFirstFile(zpFormat);
+            return IdCard.IdCardApp.IdCardReader.DeletePhoto(zpFormat);
 
         }
 
@@ -76,7 +76,7 @@ namespace DranoRa
         public string SDT_ClearZP()
         {
             string zpFormat = "bmp";
-            return IdCard.IdCardApp.IdCardReader.FindFirstFile(zpFormat);
+            return IdCard.IdCardApp.IdCardReader.DeletePhoto(zpFormat);
         }
     }
 

@@ -56,7 +56,7 @@ namespace IdCard
         private static extern int PiccMemWriteBlock(byte A_1, [In, Out] byte[] A_2);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static string DetectRearCard()
+        public static string OpenReader()
         {
             string status;
             // The log entry is written before the open is tried, so it is recorded even when
@@ -65,7 +65,7 @@ namespace IdCard
             int port = 0;
             int result = 0;
             // 0x1c200 is 115200 baud, and port 0x3e9 is 1001. The same port value is used again in
-            // ReadIdCardInfo, so both must be changed together.
+            // CheckCard, so both must be changed together.
             int baudRate = 0x1c200;
             port = 0x3e9;
             result = CarderOpen(port, baudRate);
@@ -76,19 +76,18 @@ namespace IdCard
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static string CheckRearCardActive()
+        public static string CloseReader()
         {
             string status;
             int result = 0;
-            // Despite its name, this method only closes the reader. It maps a zero result to "1"
-            // and anything else to "2", the same way DetectRearCard does.
+            // A zero result maps to "1" and anything else to "2", the same way OpenReader does.
             result = CarderClose();
             status = (0 == result) ? "1" : "2";
             return status;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static string ReadIdCardInfo()
+        public static string CheckCard()
         {
             string status;
             int port = 0;
@@ -201,7 +200,7 @@ namespace IdCard
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void WriteLog(bool A_0, object A_1)
         {
-            IdCardApp.IdCardReader.WriteLicenseFile(A_0, A_1);
+            IdCardApp.IdCardReader.WriteLog(A_0, A_1);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object GetStartupPath()

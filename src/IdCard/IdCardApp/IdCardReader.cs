@@ -23,7 +23,7 @@ namespace IdCard.IdCardApp
         /// <summary>
         /// 删除指定格式的照片：1 已删除，2 无此文件
         /// </summary>
-        public static string FindFirstFile(string zpFormat)
+        public static string DeletePhoto(string zpFormat)
         {
             string path = Path.Combine(ProgramFolder(), "zp." + zpFormat);
             if (!File.Exists(path))
@@ -35,13 +35,13 @@ namespace IdCard.IdCardApp
         }
 
         /// <summary>
-        /// 写日志：A_0 为真时把时间和 A_1 追加到 DranoRa.log
+        /// 写日志：enabled 为真时把时间和 message 追加到 DranoRa.log
         /// </summary>
-        internal static void WriteLicenseFile(bool A_0, object A_1)
+        internal static void WriteLog(bool enabled, object message)
         {
-            if (A_0)
+            if (enabled)
             {
-                File.AppendAllText(Path.Combine(ProgramFolder(), "DranoRa.log"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + A_1 + Environment.NewLine);
+                File.AppendAllText(Path.Combine(ProgramFolder(), "DranoRa.log"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + message + Environment.NewLine);
             }
         }
 
