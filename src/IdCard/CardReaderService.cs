@@ -171,15 +171,15 @@ namespace IdCard
             {
                 fields[i] = (string) TrimString(message.Substring(at, widths[i]));
             }
-            fields[1] = (string) SelectCardId(fields[1]);
-            fields[2] = (string) FindIdCard(fields[2]);
+            fields[1] = (string) GetGender(fields[1]);
+            fields[2] = (string) GetEthnicity(fields[2]);
             byte[] bmp = new byte[38862];
             string folder = IdCardApp.IdCardReader.ProgramFolder();
-            if (1 != Unpack(photo, bmp, 0) || !StartFindCard(System.IO.Path.Combine(folder, "zp." + zpFormat), bmp, zpFormat, bmp.Length))
+            if (1 != Unpack(photo, bmp, 0) || !WriteImageFile(System.IO.Path.Combine(folder, "zp." + zpFormat), bmp, zpFormat, bmp.Length))
             {
                 return "6";
             }
-            return string.Join("|", fields) + "|" + GetDeviceValue(folder, zpFormat);
+            return string.Join("|", fields) + "|" + LoadImageAsBase64(folder, zpFormat);
         }
         /// <summary>
         /// Always returns true. Callers testing this get no real state.
@@ -198,9 +198,9 @@ namespace IdCard
             return false;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void WriteLog(bool A_0, object A_1)
+        internal static void WriteLog(bool enabled, object message)
         {
-            IdCardApp.IdCardReader.WriteLog(A_0, A_1);
+            IdCardApp.IdCardReader.WriteLog(enabled, message);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object GetStartupPath()
@@ -225,9 +225,9 @@ namespace IdCard
         /// A null argument throws NullReferenceException.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object TrimString(object A_0)
+        internal static object TrimString(object text)
         {
-            return ((string) A_0).Trim();
+            return ((string) text).Trim();
         }
         /// <summary>
         /// This uses string ==, so it compares by value. Two nulls compare equal, and null against
@@ -247,9 +247,9 @@ namespace IdCard
         /// A null or empty separator array splits on whitespace, following String.Split.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object SplitString(object A_0, object A_1)
+        internal static object SplitString(object text, object separators)
         {
-            return ((string) A_0).Split((char[]) A_1);
+            return ((string) text).Split((char[]) separators);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool IsStringNotEqual(object A_0, object A_1)
@@ -281,46 +281,46 @@ namespace IdCard
             return (((string) A_0) + ((string) A_1)) + ((string) A_2);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static int ReadFingerprintMsg(object A_0, object A_1, int A_2)
+        internal static int ParseHex(object hex, object buffer, int count)
         {
-            return HexFileIO.HexFileCodec.ParseHex(A_0, A_1, (int) A_2);
+            return HexFileIO.HexFileCodec.ParseHex(hex, buffer, count);
         }
         /// <summary>
         /// Array.Initialize only runs value-type constructors. For arrays of primitives such as
         /// byte[] it leaves the contents unchanged, so it does not clear them.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void ResetArray(object A_0)
+        internal static void ResetArray(object array)
         {
-            ((System.Array) A_0).Initialize();
+            ((System.Array) array).Initialize();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetSubArray(object A_0, int A_1, int A_2)
+        internal static object ToHexString(object bytes, int offset, int count)
         {
-            return HexFileIO.HexFileCodec.ToHexString(A_0, A_1, (int) A_2);
+            return HexFileIO.HexFileCodec.ToHexString(bytes, offset, count);
         }
         /// <summary>
         /// The arguments follow Array.Copy's order: source, source index, destination, destination
         /// index, length. A range that falls outside either array throws ArgumentException.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void CopyArray(object A_0, int A_1, object A_2, int A_3, int A_4)
+        internal static void CopyArray(object source, int sourceIndex, object destination, int destinationIndex, int length)
         {
-            System.Array.Copy((System.Array) A_0, A_1, (System.Array) A_2, A_3, A_4);
+            System.Array.Copy((System.Array) source, sourceIndex, (System.Array) destination, destinationIndex, length);
         }
         /// <summary>
-        /// A_1 must be a handle to a field holding static initialisation data whose size matches
+        /// fieldHandle must be a handle to a field holding static initialisation data whose size matches
         /// the array. Otherwise RuntimeHelpers throws.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void InitializeArray(object A_0, System.RuntimeFieldHandle A_1)
+        internal static void InitializeArray(object array, System.RuntimeFieldHandle fieldHandle)
         {
-            System.Runtime.CompilerServices.RuntimeHelpers.InitializeArray((System.Array) A_0, A_1);
+            System.Runtime.CompilerServices.RuntimeHelpers.InitializeArray((System.Array) array, fieldHandle);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static int SelectCard(object A_0, int A_1, object A_2, int A_3, int A_4, int A_5)
+        internal static int EncodeBase64Blocks(object src, int srcOffset, object dst, int dstOffset, int length, int options)
         {
-            return HexFileIO.HexFileCodec.EncodeBase64Blocks(A_0, (int) A_1, A_2, (int) A_3, (int) A_4, (int) A_5);
+            return HexFileIO.HexFileCodec.EncodeBase64Blocks(src, srcOffset, dst, dstOffset, length, options);
         }
         /// <summary>
         /// Encoding.Unicode is UTF-16 little-endian, so bytes decoded through it are read as
@@ -332,13 +332,13 @@ namespace IdCard
             return System.Text.Encoding.Unicode;
         }
         /// <summary>
-        /// A_0 must be an Encoding and A_1 a byte[]. An odd byte count under UTF-16 leaves a
+        /// encoding must be an Encoding and bytes a byte[]. An odd byte count under UTF-16 leaves a
         /// trailing replacement character.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object DecodeBytes(object A_0, object A_1)
+        internal static object DecodeBytes(object encoding, object bytes)
         {
-            return ((System.Text.Encoding) A_0).GetString((byte[]) A_1);
+            return ((System.Text.Encoding) encoding).GetString((byte[]) bytes);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool CheckValue(object A_0, object A_1)
@@ -346,9 +346,9 @@ namespace IdCard
             return IdCardApp.IdCardReader.HasLicenseFile(A_0, A_1);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool StartFindCard(object A_0, object A_1, object A_2, int A_3)
+        internal static bool WriteImageFile(object path, object data, object format, int length)
         {
-            return HexFileIO.HexFileCodec.WriteFile(A_0, A_1, A_2, (int) A_3);
+            return HexFileIO.HexFileCodec.WriteFile(path, data, format, length);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object ConcatFourStrings(object A_0, object A_1, object A_2, object A_3)
@@ -356,19 +356,19 @@ namespace IdCard
             return ((((string) A_0) + ((string) A_1)) + ((string) A_2)) + ((string) A_3);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object SelectCardId(object A_0)
+        internal static object GetGender(object code)
         {
-            return DemographicCodes.PersonDemographics.GetGender(A_0);
+            return DemographicCodes.PersonDemographics.GetGender(code);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object FindIdCard(object A_0)
+        internal static object GetEthnicity(object code)
         {
-            return DemographicCodes.PersonDemographics.GetEthnicity(A_0);
+            return DemographicCodes.PersonDemographics.GetEthnicity(code);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetDeviceValue(object A_0, object A_1)
+        internal static object LoadImageAsBase64(object folder, object zpFormat)
         {
-            return IdCardApp.IdCardReader.LoadImageAsBase64(A_0, A_1);
+            return IdCardApp.IdCardReader.LoadImageAsBase64(folder, zpFormat);
         }
     }
 }

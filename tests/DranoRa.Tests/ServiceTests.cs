@@ -141,12 +141,12 @@ namespace DranoRa.Tests
         [Fact]
         public void GenderAndNationCodesGiveTheirNames()
         {
-            Assert.Equal("女", CardReaderService.SelectCardId("2"));
-            Assert.Equal("未说明的性别", CardReaderService.SelectCardId("9"));
-            Assert.Equal("3", CardReaderService.SelectCardId("3"));
-            Assert.Equal("基诺", CardReaderService.FindIdCard("56"));
-            Assert.Equal("外国血统中国籍人士", CardReaderService.FindIdCard("98"));
-            Assert.Equal("57", CardReaderService.FindIdCard("57"));
+            Assert.Equal("女", CardReaderService.GetGender("2"));
+            Assert.Equal("未说明的性别", CardReaderService.GetGender("9"));
+            Assert.Equal("3", CardReaderService.GetGender("3"));
+            Assert.Equal("基诺", CardReaderService.GetEthnicity("56"));
+            Assert.Equal("外国血统中国籍人士", CardReaderService.GetEthnicity("98"));
+            Assert.Equal("57", CardReaderService.GetEthnicity("57"));
         }
 
         [Fact]

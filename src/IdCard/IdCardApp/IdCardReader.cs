@@ -97,11 +97,11 @@ namespace IdCard.IdCardApp
         }
 
         /// <summary>
-        /// 目录 A_0 中 A_1 格式照片的 base64 文本
+        /// 目录 folder 中 zpFormat 格式照片的 base64 文本
         /// </summary>
-        internal static object LoadImageAsBase64(object A_0, object A_1)
+        internal static object LoadImageAsBase64(object folder, object zpFormat)
         {
-            return Convert.ToBase64String(File.ReadAllBytes(Path.Combine((string) A_0, "zp." + (string) A_1)));
+            return Convert.ToBase64String(File.ReadAllBytes(Path.Combine((string) folder, "zp." + (string) zpFormat)));
         }
     }
 }
