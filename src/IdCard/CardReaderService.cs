@@ -17,22 +17,22 @@ namespace IdCard
         private static extern int SDT_ReadBaseFPMsg(int A_1, [In, Out] byte[] A_2, ref uint A_3, [In, Out] byte[] A_4, ref uint A_5, [In, Out] byte[] A_6, ref uint A_7, int A_8);
 
         [MethodImpl(MethodImplOptions.NoInlining), DllImport("HxgcDeviceApi_J10.dll", EntryPoint="SDT_ReadBaseMsg", CallingConvention=CallingConvention.StdCall)]
-        private static extern int SDT_ReadBaseMsg(int A_1, [In, Out] byte[] A_2, ref uint A_3, [In, Out] byte[] A_4, ref uint A_5, int A_6);
+        private static extern int SDT_ReadBaseMsg(int port, [In, Out] byte[] text, ref uint textLength, [In, Out] byte[] photo, ref uint photoLength, int ifOpen);
 
         [MethodImpl(MethodImplOptions.NoInlining), DllImport("DLL_File.dll", EntryPoint="unpack", CallingConvention=CallingConvention.StdCall)]
         private static extern int Unpack([In, Out] byte[] A_1, [In, Out] byte[] A_2, int A_3);
 
         [MethodImpl(MethodImplOptions.NoInlining), DllImport("HxgcDeviceApi_J10.dll", EntryPoint="SDT_GetSAMIDToStr", CallingConvention=CallingConvention.StdCall)]
-        private static extern int SDT_GetSAMIDToStr(int A_1, System.Text.StringBuilder A_2, int A_3);
+        private static extern int SDT_GetSAMIDToStr(int port, System.Text.StringBuilder samId, int ifOpen);
 
         [MethodImpl(MethodImplOptions.NoInlining), DllImport("HxgcDeviceApi_J10.dll", EntryPoint="SDT_StartFindIDCard", CallingConvention=CallingConvention.StdCall)]
-        private static extern int SDT_StartFindIDCard(int A_1, [In, Out] byte[] A_2, int A_3);
+        private static extern int SDT_StartFindIDCard(int port, [In, Out] byte[] manageInfo, int ifOpen);
 
         [MethodImpl(MethodImplOptions.NoInlining), DllImport("HxgcDeviceApi_J10.dll", EntryPoint="SDT_SelectIDCard", CallingConvention=CallingConvention.StdCall)]
-        private static extern int SDT_SelectIDCard(int A_1, [In, Out] byte[] A_2, int A_3);
+        private static extern int SDT_SelectIDCard(int port, [In, Out] byte[] manageInfo, int ifOpen);
 
         [MethodImpl(MethodImplOptions.NoInlining), DllImport("HxgcDeviceApi_J10.dll", EntryPoint="CarderOpen", CallingConvention=CallingConvention.StdCall)]
-        private static extern int CarderOpen(int A_1, int A_2);
+        private static extern int CarderOpen(int port, int baudRate);
 
         [MethodImpl(MethodImplOptions.NoInlining), DllImport("HxgcDeviceApi_J10.dll", EntryPoint="CarderClose", CallingConvention=CallingConvention.StdCall)]
         private static extern int CarderClose();
@@ -58,52 +58,41 @@ namespace IdCard
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string OpenReader()
         {
-            string status;
             // The log entry is written before the open is tried, so it is recorded even when
             // opening fails.
             WriteLog(true, "HXRearCard");
-            int port = 0;
-            int result = 0;
             // 0x1c200 is 115200 baud, and port 0x3e9 is 1001. The same port value is used again in
             // CheckCard, so both must be changed together.
             int baudRate = 0x1c200;
-            port = 0x3e9;
-            result = CarderOpen(port, baudRate);
+            int port = 0x3e9;
+            int result = CarderOpen(port, baudRate);
             // Only a zero driver result counts as success, giving "1". Any other value, including
             // a positive one, gives "2", so the exact driver code is not passed on to callers.
-            status = (0 == result) ? "1" : "2";
-            return status;
+            return (0 == result) ? "1" : "2";
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string CloseReader()
         {
-            string status;
-            int result = 0;
             // A zero result maps to "1" and anything else to "2", the same way OpenReader does.
-            result = CarderClose();
-            status = (0 == result) ? "1" : "2";
-            return status;
+            int result = CarderClose();
+            return (0 == result) ? "1" : "2";
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string CheckCard()
         {
-            string status;
-            int port = 0;
-            int result = 0;
             int ifOpen = 1;
             // 0x41 is a capacity of 65 characters for the security-module ID string that the
             // driver fills.
             System.Text.StringBuilder samId = new System.Text.StringBuilder(0x41);
-            port = 0x3e9;
-            result = SDT_GetSAMIDToStr(port, samId, ifOpen);
+            int port = 0x3e9;
+            int result = SDT_GetSAMIDToStr(port, samId, ifOpen);
             // For this call the driver reports success as 144, not zero. Any other result stops
             // the method with "3" before a card search is attempted.
             if (144 != result)
             {
-                status = "3";
-                return status;
+                return "3";
             }
             byte[] manageInfo = new byte[8];
             // manageInfo is an 8-byte buffer that the driver fills. Its contents are not read
@@ -111,8 +100,7 @@ namespace IdCard
             result = SDT_StartFindIDCard(port, manageInfo, ifOpen);
             // A result of 159 means a card was found and gives "8". Every other result, including
             // zero, gives "7".
-            status = (159 == result) ? "8" : "7";
-            return status;
+            return (159 == result) ? "8" : "7";
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
