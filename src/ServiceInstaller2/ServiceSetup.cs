@@ -32,7 +32,7 @@ namespace ServiceInstaller2
                             // path is the only one given, so the installers defined in it are run.
                             string[] cmdline = { exepath };
                             System.Configuration.Install.ManagedInstallerClass.InstallHelper(cmdline); //执行安装
-                            if (!IsServiceStopped(svcName))
+                            if (!IsServiceStarted(svcName))
                             {
                                 StartService();
                             }
@@ -107,7 +107,7 @@ namespace ServiceInstaller2
         /// </summary>  
         /// <param name="serviceName">服务名称</param>  
         /// <returns>true 启动，false 停止</returns>  
-        public static bool IsServiceStopped(string serviceName)
+        public static bool IsServiceStarted(string serviceName)
         {
             try
             {
