@@ -32,14 +32,9 @@ namespace DranoRa
         /// </summary>
         public string SDT_ReadCard()
         {
-            #region 
-            string longstr = "";
             // This overload fixes the photo format to bmp, so both ReadCard overloads go through
             // the same service call.
-            longstr = IdCard.CardReaderService.ReadCard("bmp");
-            return longstr;
-            #endregion
-           
+            return IdCard.CardReaderService.ReadCard("bmp");
         }
 
         /// <summary>

@@ -178,7 +178,7 @@ namespace DranoRa
                 {
                     if (_arg.Length > 1)
                     {
-                        send_msg = new CardReader().SDT_ReadCard(Convert.ToString(_arg[1])).ToString() + "\0";
+                        send_msg = new CardReader().SDT_ReadCard(_arg[1]).ToString() + "\0";
                     }
                     else
                     {
@@ -200,7 +200,7 @@ namespace DranoRa
                 {
                     if (_arg.Length > 1)
                     {
-                        send_msg = new CardReader().SDT_ClearZP(Convert.ToString(_arg[1])).ToString() + "\0";
+                        send_msg = new CardReader().SDT_ClearZP(_arg[1]).ToString() + "\0";
                     }
                     else
                     {
